@@ -255,11 +255,11 @@ namespace ConfigurationManager
     {
         private bool _open, _print;
 
+        public bool DisplayingWindow { get { return _open; } set { _open = _print = value; } }
+
         private void Update()
         {
-            if (!Input.GetKeyDown(KeyCode.F1)) return;
-            _open = !_open;
-            _print = _open;
+            if (Input.GetKeyDown(KeyCode.F1)) DisplayingWindow = !_open;
         }
 
         private void OnGUI()
