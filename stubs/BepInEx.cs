@@ -265,7 +265,7 @@ namespace ConfigurationManager
         private void OnGUI()
         {
             if (!_open) return;
-            bool acting = GUILayout.Pending || Event.current.type == EventType.KeyDown;
+            bool acting = GUILayout.Pending || Event.current.type == EventType.KeyDown && Event.current.keyCode != KeyCode.F1;
             GUILayout.BeginPass();
             foreach (BepInEx.BaseUnityPlugin plugin in BepInEx.Bootstrap.Chainloader.Plugins)
             {

@@ -33,11 +33,17 @@ namespace UnityEngine
         public override int GetHashCode() { return base.GetHashCode(); }
         public override string ToString() { return name; }
 
+        /// As in the engine, the object is destroyed at the end of the frame (or, between frames,
+        /// at the end of the next one).
         public static void Destroy(Object obj)
         {
-            if (obj is null) return;
-            obj._destroyed = true;
-            if (obj is GameObject go) GameObject.Live.Remove(go);
+            if (!(obj is null)) Engine.Doomed.Add(obj);
+        }
+
+        internal void DestroyNow()
+        {
+            _destroyed = true;
+            if (this is GameObject go) GameObject.Live.Remove(go);
         }
 
         /// The components of type T on the active objects in the world (prefabs left out).
@@ -138,6 +144,7 @@ namespace UnityEngine
     public static class Engine
     {
         private static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
+        internal static readonly List<Object> Doomed = new List<Object>();
 
         /// A behaviour on an inactive object (a prefab) does not wake and gets no frames.
         internal static void Wake(MonoBehaviour b)
@@ -155,7 +162,7 @@ namespace UnityEngine
 
         /// One frame: time moves on by the given seconds, the keys pressed since the last frame go
         /// down, every live MonoBehaviour's Update runs, and then its OnGUI, with a KeyDown event
-        /// for a key that went down.
+        /// for a key that went down; last, what was destroyed goes.
         public static void Frame(float seconds = 1f / 60f)
         {
             Time.unscaledTime += seconds;
@@ -172,6 +179,8 @@ namespace UnityEngine
                 if (b.gameObject.activeInHierarchy) Call(b, "OnGUI");
             }
             Event.current = null;
+            foreach (Object obj in Doomed) obj.DestroyNow();
+            Doomed.Clear();
         }
     }
 
