@@ -124,9 +124,9 @@ namespace Tests
             Host.Start();
             foreach (KeyCode key in new[] { KeyCode.F2, KeyCode.F3, KeyCode.F4, KeyCode.F6, KeyCode.F7 }) Host.Press(key);
             Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(Host.Press(KeyCode.F1), ": ON]").Count);
+            Host.Press(KeyCode.F1);
             World.NewPlayer();
-            Host.Frames(1);
-            Assert.Equal(0, System.Text.RegularExpressions.Regex.Matches(Host.Click(99), ": ON]").Count);
+            Assert.Equal(0, System.Text.RegularExpressions.Regex.Matches(Host.Press(KeyCode.F1), ": ON]").Count);
         }
 
         [Fact]

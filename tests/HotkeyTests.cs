@@ -127,7 +127,6 @@ namespace Tests
             Assert.DoesNotContain("> a", Host.Press(KeyCode.F5));
             Host.Set("Custom commands.Commands", "F8|spawn Wolf@@F9|x");
             Assert.Contains("> spawn Wolf", Host.Press(KeyCode.F8));
-            Host.Set("Custom commands.Commands", "");
         }
 
         [Fact]
