@@ -31,7 +31,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object other) { return base.Equals(other); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name; }
 
         /// As in the engine, the object is destroyed at the end of the frame (or, between frames,
         /// at the end of the next one).
@@ -225,7 +224,7 @@ namespace UnityEngine
         {
             foreach (KeyCode k in Held)
             {
-                if (k < KeyCode.LeftShift)
+                if (k < KeyCode.LeftShift)   // the keys before LeftShift are not modifiers
                 {
                     return new Event
                     {
