@@ -60,6 +60,7 @@ namespace Tests
             pickaxe.m_toolTier = 2;
             rock.Damage(pickaxe);
             ore.Damage(pickaxe);
+            Host.Frames(1);
             Assert.False(rock == null || ore == null);
             Host.Press(KeyCode.F4);
             rock.Damage(Host.Hit(me));
@@ -76,6 +77,7 @@ namespace Tests
             stuck.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_health, 0f);
             Host.Press(KeyCode.F4);
             bush.Damage(Host.Hit(Other(), tool: 1f));
+            Host.Frames(1);
             Assert.False(bush == null);
             stuck.Damage(Host.Hit(me));
             bush.Damage(Host.Hit(me));
