@@ -50,10 +50,10 @@ namespace DevCommandHotkeys
         // character does not inherit them.
         internal static void ResetIfNewPlayer()
         {
-            // The casts make the comparison use Unity's equality, so a destroyed player object
-            // counts as null. Because of this, a character that unloads and then becomes null is
+            // The comparison uses Unity's equality, so a destroyed player object counts as
+            // null. Because of this, a character that unloads and then becomes null is
             // also treated as a change.
-            if ((UnityEngine.Object)Player.m_localPlayer == (UnityEngine.Object)_player)
+            if (Player.m_localPlayer == _player)
             {
                 return;
             }
@@ -71,7 +71,7 @@ namespace DevCommandHotkeys
         /// </summary>
         internal static bool IsMe(Character c)
         {
-            return (UnityEngine.Object)c != (UnityEngine.Object)null && (UnityEngine.Object)c == (UnityEngine.Object)Player.m_localPlayer;
+            return c != null && c == Player.m_localPlayer;
         }
 
         internal static bool Pops(HitData hit)
@@ -91,10 +91,10 @@ namespace DevCommandHotkeys
             {
                 return false;
             }
-            if ((UnityEngine.Object)target != (UnityEngine.Object)null)
+            if (target != null)
             {
                 ZNetView view = target.GetComponent<ZNetView>();
-                string how = (UnityEngine.Object)view == (UnityEngine.Object)null || !view.IsValid() ? "no network" : view.IsOwner() ? "owned here" : "owned elsewhere";
+                string how = view == null || !view.IsValid() ? "no network" : view.IsOwner() ? "owned here" : "owned elsewhere";
                 Plugin.Log.LogDebug(string.Format("Pop rocks hit {0} '{1}' at {2:F1} ({3})", target.GetType().Name, target.gameObject.name, target.transform.position, how));
             }
             return true;
@@ -153,7 +153,7 @@ namespace DevCommandHotkeys
         /// </summary>
         private static void Prefix(Character __instance, HitData hit)
         {
-            if (!Cheats.CheatDamage || hit == null || (UnityEngine.Object)__instance == (UnityEngine.Object)null || __instance.IsPlayer())
+            if (!Cheats.CheatDamage || hit == null || __instance == null || __instance.IsPlayer())
             {
                 return;
             }
@@ -211,7 +211,7 @@ namespace DevCommandHotkeys
             }
             ZNetView nview = NView(__instance);
             IList areas = Areas?.GetValue(__instance) as IList;
-            if ((UnityEngine.Object)nview == (UnityEngine.Object)null || !nview.IsValid() || areas == null)
+            if (nview == null || !nview.IsValid() || areas == null)
             {
                 return true;
             }
@@ -247,7 +247,7 @@ namespace DevCommandHotkeys
             }
             ZNetView nview = NView(__instance);
             Collider[] areas = Areas(__instance);
-            if ((UnityEngine.Object)nview == (UnityEngine.Object)null || !nview.IsValid() || areas == null)
+            if (nview == null || !nview.IsValid() || areas == null)
             {
                 return true;
             }
@@ -256,7 +256,7 @@ namespace DevCommandHotkeys
             // array position that the RPC receives.
             for (int area = 0; area < areas.Length; area++)
             {
-                if ((UnityEngine.Object)areas[area] != (UnityEngine.Object)null && areas[area].gameObject.activeInHierarchy)
+                if (areas[area] != null && areas[area].gameObject.activeInHierarchy)
                 {
                     nview.InvokeRPC("Hit", Cheats.Crush(hit.Clone()), area);
                 }
@@ -287,7 +287,7 @@ namespace DevCommandHotkeys
             // All five conditions must hold: a valid network view, local ownership, not already
             // destroyed, and a stored health of 0 or less. A missing health value reads as 1,
             // which lets the normal path run.
-            if ((UnityEngine.Object)nview != (UnityEngine.Object)null && nview.IsValid() && nview.IsOwner()
+            if (nview != null && nview.IsValid() && nview.IsOwner()
                 && !Destroyed(__instance) && nview.GetZDO().GetFloat(ZDOVars.s_health, 1f) <= 0f)
             {
                 UnityEngine.Debug.Log("[DevCommandHotkeys] '" + __instance.gameObject.name + "' was stuck at 0 health; breaking it now");
@@ -340,7 +340,7 @@ namespace DevCommandHotkeys
         {
             // The depth cap stops the recursion when a sub-log prefab leads back to itself, so the
             // result is always finite.
-            if ((UnityEngine.Object)log == (UnityEngine.Object)null || depth > 6)
+            if (log == null || depth > 6)
             {
                 return;
             }
@@ -351,7 +351,7 @@ namespace DevCommandHotkeys
                 GameObject item = drop;
                 int amount = 1;
                 ItemDrop id = drop.GetComponent<ItemDrop>();
-                if ((UnityEngine.Object)id != (UnityEngine.Object)null && (UnityEngine.Object)Game.instance != (UnityEngine.Object)null)
+                if (id != null && Game.instance != null)
                 {
                     // The game may swap the dropped prefab and change the amount depending on the
                     // hit, so the converted prefab is what gets tallied.
@@ -360,7 +360,7 @@ namespace DevCommandHotkeys
                 drops.TryGetValue(item, out int held);
                 drops[item] = held + amount;
             }
-            if ((UnityEngine.Object)log.m_subLogPrefab != (UnityEngine.Object)null)
+            if (log.m_subLogPrefab != null)
             {
                 TreeLog children = log.m_subLogPrefab.GetComponent<TreeLog>();
                 // Counts the child log's drops once for each sub-log point. For example, two
@@ -386,7 +386,7 @@ namespace DevCommandHotkeys
                 ItemDrop id = drop.Key.GetComponent<ItemDrop>();
                 // Prefabs without an ItemDrop get a stack size of 1, so one object is spawned for
                 // each counted unit.
-                int stack = id != (UnityEngine.Object)null ? Mathf.Max(1, id.m_itemData.m_shared.m_maxStackSize) : 1;
+                int stack = id != null ? Mathf.Max(1, id.m_itemData.m_shared.m_maxStackSize) : 1;
                 int left = drop.Value;
                 while (left > 0)
                 {
@@ -395,7 +395,7 @@ namespace DevCommandHotkeys
                     // and turned by a random angle around the vertical axis.
                     GameObject spawned = UnityEngine.Object.Instantiate(drop.Key, position + new Vector3(around.x, 0.5f, around.y), Quaternion.Euler(0.0f, UnityEngine.Random.Range(0, 360), 0.0f));
                     ItemDrop item = spawned.GetComponent<ItemDrop>();
-                    if ((UnityEngine.Object)item != (UnityEngine.Object)null)
+                    if (item != null)
                     {
                         item.SetStack(Mathf.Min(left, stack));
                         ItemDrop.OnCreateNew(item, false);
@@ -439,12 +439,12 @@ namespace DevCommandHotkeys
         {
             HitData hit = TreeBase_RPC_Damage_Patch.Popping;
             // Without a popping hit or a log prefab, the tree spawns its log as usual.
-            if (hit == null || (UnityEngine.Object)__instance.m_logPrefab == (UnityEngine.Object)null)
+            if (hit == null || __instance.m_logPrefab == null)
             {
                 return true;
             }
 
-            Vector3 at = (UnityEngine.Object)__instance.m_logSpawnPoint != (UnityEngine.Object)null ? __instance.m_logSpawnPoint.position : __instance.transform.position;
+            Vector3 at = __instance.m_logSpawnPoint != null ? __instance.m_logSpawnPoint.position : __instance.transform.position;
             // The height is always taken from the tree's base plus 0.5, even when a spawn point
             // sets the horizontal position.
             at.y = __instance.transform.position.y + 0.5f;
@@ -452,14 +452,14 @@ namespace DevCommandHotkeys
             // produced.
             TreeToWood.Drop(__instance.m_logPrefab.GetComponent<TreeLog>(), hit, at);
 
-            if ((UnityEngine.Object)__instance.m_stubPrefab != (UnityEngine.Object)null)
+            if (__instance.m_stubPrefab != null)
             {
                 GameObject stub = UnityEngine.Object.Instantiate(__instance.m_stubPrefab, __instance.transform.position, __instance.transform.rotation);
                 // The stub is scaled to match the tree before it is broken.
                 stub.GetComponent<ZNetView>()?.SetLocalScale(__instance.transform.localScale);
                 // The stub is broken at once as well.
                 Destructible destructible = stub.GetComponent<Destructible>();
-                if ((UnityEngine.Object)destructible != (UnityEngine.Object)null)
+                if (destructible != null)
                 {
                     destructible.Destroy(hit);
                 }
