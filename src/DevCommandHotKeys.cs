@@ -9,13 +9,10 @@
  * and clamp them back afterwards. TreeBase_RPC_Damage_Patch.Popping and the TerrainLimit snapshots
  * are shared static state that lasts only for one patched call.
  */
-using BepInEx;
-using BepInEx.Configuration;
 using HarmonyLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using HarmonyLib;
-using UnityEngine;
 
 namespace DevCommandHotkeys
 {
