@@ -347,25 +347,25 @@ namespace DevCommandHotkeys
             {
                 GameObject item = drop;
                 int amount = 1;
-                ItemDrop id = drop.GetComponent<ItemDrop>();
-                if (id != null && Game.instance != null)
+                ItemDrop itemDrop = drop.GetComponent<ItemDrop>();
+                if (itemDrop != null && Game.instance != null)
                 {
                     // The game may swap the dropped prefab and change the amount depending on the
                     // hit, so the converted prefab is what gets tallied.
-                    item = Game.instance.CheckDropConversion(hit, id, drop, ref amount);
+                    item = Game.instance.CheckDropConversion(hit, itemDrop, drop, ref amount);
                 }
                 drops.TryGetValue(item, out int held);
                 drops[item] = held + amount;
             }
             if (log.m_subLogPrefab != null)
             {
-                TreeLog children = log.m_subLogPrefab.GetComponent<TreeLog>();
+                TreeLog child = log.m_subLogPrefab.GetComponent<TreeLog>();
                 // Counts the child log's drops once for each sub-log point. For example, two
                 // points on a log whose child has three points give 2 + 2×3 child collections
                 // below this log.
                 for (int i = 0; i < log.m_subLogPoints.Length; i++)
                 {
-                    Collect(children, hit, drops, depth + 1);
+                    Collect(child, hit, drops, depth + 1);
                 }
             }
         }
@@ -380,10 +380,10 @@ namespace DevCommandHotkeys
             Collect(log, hit, drops, 0);
             foreach (KeyValuePair<GameObject, int> drop in drops)
             {
-                ItemDrop id = drop.Key.GetComponent<ItemDrop>();
+                ItemDrop itemDrop = drop.Key.GetComponent<ItemDrop>();
                 // Prefabs without an ItemDrop get a stack size of 1, so one object is spawned for
                 // each counted unit.
-                int stack = id != null ? Mathf.Max(1, id.m_itemData.m_shared.m_maxStackSize) : 1;
+                int stack = itemDrop != null ? Mathf.Max(1, itemDrop.m_itemData.m_shared.m_maxStackSize) : 1;
                 int left = drop.Value;
                 while (left > 0)
                 {
