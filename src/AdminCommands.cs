@@ -7,6 +7,8 @@
  * Share pushes the new list to the players.
  */
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
 
@@ -29,10 +31,10 @@ namespace DevCommandHotkeys
         /// These reflection handles are null if the lookup fails, and Run and Share both check for
         /// that before using them.
         /// </summary>
-        private static readonly System.Reflection.FieldInfo AdminListField =
+        private static readonly FieldInfo AdminListField =
             AccessTools.Field(typeof(ZNet), "m_adminList");
 
-        private static readonly System.Reflection.MethodInfo SendAdminList =
+        private static readonly MethodInfo SendAdminList =
             AccessTools.Method(typeof(ZNet), "SendAdminList");
 
         /// When we asked the server, to tell the user if it does not answer.
@@ -111,10 +113,9 @@ namespace DevCommandHotkeys
 
             if (action == "list")
             {
-                System.Collections.Generic.List<string> admins = adminList.GetList();
+                List<string> admins = adminList.GetList();
                 if (admins.Count == 0) return "No admins yet (the host is always an admin).";
-                System.Collections.Generic.List<string> labels =
-                    new System.Collections.Generic.List<string>();
+                List<string> labels = new List<string>();
                 foreach (string id in admins)
                 {
                     // Each ID is followed by the name of an online peer whose socket host name

@@ -287,7 +287,7 @@ namespace DevCommandHotkeys
             if (nview != null && nview.IsValid() && nview.IsOwner()
                 && !Destroyed(__instance) && nview.GetZDO().GetFloat(ZDOVars.s_health, 1f) <= 0f)
             {
-                UnityEngine.Debug.Log("[DevCommandHotkeys] '" + __instance.gameObject.name + "' was stuck at 0 health; breaking it now");
+                Debug.Log("[DevCommandHotkeys] '" + __instance.gameObject.name + "' was stuck at 0 health; breaking it now");
                 // Breaks the object with the crushed hit and skips the original Damage for this
                 // call.
                 __instance.Destroy(hit);
