@@ -266,8 +266,7 @@ namespace DevCommandHotkeys
             // Only main keys are compared, so a binding such as Shift+Z still counts Z as bound.
             foreach (Builtin b in Builtins)
             {
-                KeyboardShortcut s = b.Key.Value;
-                if (s.MainKey == key) return true;
+                if (b.Key.Value.MainKey == key) return true;
             }
             foreach (CustomCommands.Row row in CustomCommands.Rows)
             {
