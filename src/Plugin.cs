@@ -337,7 +337,7 @@ namespace DevCommandHotkeys
             // Say why in the console log - it is the quickest way to find out
             // which check stopped a key from doing anything.
             Debug.Log("[DevCommandHotkeys] '" + what + "' " +
-                                  (fromButton ? "button" : "hotkey") + " blocked: " + problem);
+                      (fromButton ? "button" : "hotkey") + " blocked: " + problem);
             // The HUD message needs a player, so "no player yet" is only logged.
             if (me != null && ShowMessages.Value)
             {
